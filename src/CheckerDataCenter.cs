@@ -256,16 +256,16 @@ namespace checker_wps_addin.Component
         }
 
         /// <summary>
-        /// Returns at most 10 items per call. isEmpty is true only when the queues ran dry; if the
-        /// batch filled, a later item may already have been dequeued and is lost.
+        /// Returns at most 10 items per call; nothing is dequeued once the batch is full. isEmpty is
+        /// true when the call leaves both queues empty.
         /// </summary>
         public ParagraphItem[] getReadyToCheck(out bool isEmpty)
         {
             isEmpty = false;
             List<ParagraphItem> list = new List<ParagraphItem>();
             int requestCount = 10;
-            string clientID = dequeueQueue();
-            while(requestCount > 0 && !string.IsNullOrEmpty(clientID))
+            string clientID;
+            while(requestCount > 0 && !string.IsNullOrEmpty(clientID = dequeueQueue()))
             {
                 ParagraphItem paragraphItem = GetParagraphItem(clientID);
                 if(paragraphItem != null)
@@ -273,9 +273,8 @@ namespace checker_wps_addin.Component
                     requestCount--;
                     list.Add(paragraphItem);
                 }
-                clientID = dequeueQueue();
             }
-            if (string.IsNullOrEmpty(clientID))
+            if (priorityQueue.Count == 0 && commonQueue.Count == 0)
             {
                 isEmpty = true;
             }

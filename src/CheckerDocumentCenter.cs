@@ -457,6 +457,8 @@ namespace checker_wps_addin.Component
         {
             for (var i = 0; i < this.size(); i++)
             {
+                string clientID = this.clientIDList[i];
+                System.Console.WriteLine(i + " " + clientID + " " + getStartIndex(clientID) + " " + getEndIndex(clientID) + " " + getMd5(clientID) + " " + getChecked(clientID));
             }
         }
 

@@ -43,5 +43,26 @@ namespace checker_wps_addin.Tests
             Assert.Equal(new[] { 0, 17, 34 }, items.Select(i => i.paragraphStartIndex));
             Assert.Equal(new[] { 17, 34, 50 }, items.Select(i => i.paragraphEndIndex));
         }
+
+        internal static Document numbered(int count)
+        {
+            return document(Enumerable.Range(1, count).Select(n => "Paragraph number " + n + ".").ToArray());
+        }
+
+        [Fact]
+        public void batchesOfTenSendEveryQueuedParagraphOnce()
+        {
+            CheckerDataCenter center = load(numbered(12));
+
+            bool firstEmpty, secondEmpty;
+            ParagraphItem[] first = center.getReadyToCheck(out firstEmpty);
+            ParagraphItem[] second = center.getReadyToCheck(out secondEmpty);
+
+            Assert.Equal(10, first.Length);
+            Assert.False(firstEmpty);
+            Assert.Equal(2, second.Length);
+            Assert.True(secondEmpty);
+            Assert.Equal(Enumerable.Range(1, 12).Select(n => n.ToString()), first.Concat(second).Select(i => i.clientParagraphId));
+        }
     }
 }
