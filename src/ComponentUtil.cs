@@ -228,7 +228,7 @@ namespace checker_wps_addin.Component
                 // GetPoint reports screen coordinates, the same space GetWindowRect uses for
                 // docRect.
                 document.ActiveWindow.GetPoint(out left,out top,out width, out height,  paragraph.Range);
-                if (top+height < docRect.Top || top > docRect.Bottom)
+                if (top+height <= docRect.Top || top >= docRect.Bottom)
                 {
                     retryTime = 0;
                     return false;
