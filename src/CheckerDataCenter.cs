@@ -518,7 +518,7 @@ namespace checker_wps_addin.Component
                 int diff = info.end - info.start - info.content.Length;
                 if (startIndex + offset >= info.start)
                 {
-                    if(endIndex + offset < info.start + info.content.Length)
+                    if(endIndex + offset <= info.start + info.content.Length)
                     {
                         if(startIndex + offset == info.start)
                         {
