@@ -86,11 +86,16 @@ namespace checker_wps_addin.Component
         }
 
         /// <summary>
-        /// Throws NullReferenceException if the ID has no node.
+        /// An ID with no node has nothing to remove.
         /// </summary>
         private void removeNode(string clientID)
         {
-            string md5 = GetPNode(clientID).md5;
+            PNode node = GetPNode(clientID);
+            if (node == null)
+            {
+                return;
+            }
+            string md5 = node.md5;
             this.clientIDToNode.Remove(clientID);
             removeMD5Dictionary(clientID, md5);
         }
