@@ -283,13 +283,18 @@ namespace checker_wps_addin.Component
 
         /// <summary>
         /// Puts a failed batch back at the top of the priority stack and restores the deletions
-        /// that were drained for that request; constantParagraphIDs is not used.
+        /// that were drained for that request; constantParagraphIDs is not used. An item whose
+        /// paragraph was deleted, or has newer text pending, since the request is not put back.
         /// </summary>
         public void checkRetry(ParagraphItem[] checkParagraphsInfo, List<string> deletedServerIDs, List<string> constantParagraphIDs)
         {
             this.addDeletedParagraphServerIDs(deletedServerIDs);
             foreach (var item in checkParagraphsInfo)
             {
+                if (this.waitForChecked.ContainsKey(item.clientParagraphId) || this.documentCenter.getMd5(item.clientParagraphId) == null)
+                {
+                    continue;
+                }
                 this.priorityQueue.Push(item.clientParagraphId);
                 this.waitForChecked[item.clientParagraphId] = item;
             }
