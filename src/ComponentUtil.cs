@@ -163,12 +163,12 @@ namespace checker_wps_addin.Component
                     {
                         // RangeFromPoint can throw or return null over blank areas; such samples
                         // are skipped.
-                        dynamic gdop = activeWindow.RangeFromPoint(x, y);
-                        if (gdop == null)
+                        dynamic rangeAtPoint = activeWindow.RangeFromPoint(x, y);
+                        if (rangeAtPoint == null)
                         {
                             continue;
                         }
-                        Range range = (Range)gdop;
+                        Range range = (Range)rangeAtPoint;
                         int start = range.Start;
                         if (start >= documentEnd)
                         {
