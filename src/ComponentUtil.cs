@@ -149,12 +149,12 @@ namespace checker_wps_addin.Component
                 int yStep = (DocBottom - DocTop) / pointNum;
                 for (int i = 0; i < pointNum; i++)
                 {
-                    int x = DocLeft + (xStep) * i;
+                    int x = DocLeft + xStep * i;
                     if (x > DocRight)
                     {
                         x = DocRight;
                     }
-                    int y = DocTop + (yStep) * i;
+                    int y = DocTop + yStep * i;
                     if (y > DocBottom)
                     {
                         y = DocBottom;
