@@ -213,7 +213,7 @@ namespace checker_wps_addin.Component
             Range range = paragraph.Range;
             ParagraphItem item = new ParagraphItem();
             item.clientParagraphId = clientID;
-            item.paragraphId = this.getServerId(clientID); ;
+            item.paragraphId = this.getServerId(clientID);
             item.content = range.Text;
             //用range获取段落信息，会包含结尾字符，需要对其进行截取
             // 7：word, \r:wps
@@ -319,7 +319,7 @@ namespace checker_wps_addin.Component
         private bool needCheck(Microsoft.Office.Interop.Word.Paragraph paragraph, bool changed)
         {
             string contentStr = paragraph.Range.Text;
-            if (contentStr.Equals("\r") || contentStr.Equals("\a") || contentStr.Equals(("\r\a")))
+            if (contentStr.Equals("\r") || contentStr.Equals("\a") || contentStr.Equals("\r\a"))
             {
                 return false;
             }
@@ -559,8 +559,8 @@ namespace checker_wps_addin.Component
             }                       
             // Result is the paragraph start plus the offset plus the link shifts; the start is not
             // moved by the part of a link the span begins on.
-            startIndex = startIndex + (pStartIndex + offset - endOffset) * 1;
-            endIndex = endIndex + (pStartIndex + offset) * 1;
+            startIndex = startIndex + pStartIndex + offset - endOffset;
+            endIndex = endIndex + pStartIndex + offset;
         }
 
         /// <summary>
